@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace NobelNoTou_Limit_Wpf
+{
+    public partial class App : Application
+    {
+    }
+}
