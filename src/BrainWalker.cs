@@ -1,6 +1,5 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using DxLibDotNet;
 using MarkovDemo;
 using NMeCab;
 using System;
@@ -9,7 +8,6 @@ using System.Linq;
 using WorldTrueVec;
 using System.Windows;
 using System.IO;
-using WorldTrueVec.XLib;
 
 namespace NobelNoTou_Limit_Wpf
 {
@@ -460,10 +458,9 @@ namespace NobelNoTou_Limit_Wpf
         /// <summary>
         /// ユーザー辞書用のマッピングレコード
         /// </summary>
-        public sealed class UserRecordMap : CsvClassMap<UserRecord>
+        public sealed class UserRecordMap : ClassMap<UserRecord>
         {
-            [Obsolete]
-            public override void CreateMap()
+            public UserRecordMap()
             {
                 // Column 3 is not mapped, and Entries is not read from the file.
                 Map(m => m.Surface).Index(0);

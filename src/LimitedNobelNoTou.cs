@@ -8,7 +8,7 @@ using DxLibDLL;
 using System.Windows;
 using System.Windows.Input;
 using WorldTrueVec;
-using WorldTrueVec.Model;
+using static WorldTrueVec.Model;
 using static WorldTrueVec.CabParagram;
 
 namespace NobelNoTou_Limit_Wpf
