@@ -764,21 +764,14 @@ namespace NobelNoTou_Limit_Wpf
 
 
 
-            // The dialogue and background models are written only when they exist. KakkoAfterText
-            // always reads the worker, the dialogue model and the background model in that order,
-            // so a file that lacks either model will not load the same way.
+            // KakkoAfterText always reads the worker, the dialogue model and the background model
+            // in that order, so a model that was not trained is written empty.
             using (var writer = new BinaryWriter(System.IO.File.OpenWrite(Path.Combine(System.Windows.Forms.Application.StartupPath, fileName))))
             {
                 worker.SaveBinary(writer);
 
-                if (docKaiwa != null)
-                {
-                    docKaiwa.SaveBinary(writer, true);
-                }
-                if (docHikei != null)
-                {
-                    docHikei.SaveBinary(writer, true);
-                }
+                (docKaiwa ?? new DocModel()).SaveBinary(writer, true);
+                (docHikei ?? new DocModel()).SaveBinary(writer, true);
             }
 
             return new Tuple<string[], string[]>(
