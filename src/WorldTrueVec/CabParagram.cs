@@ -29,7 +29,7 @@ namespace WorldTrueVec
         public CabRecord(MeCabNode node) : base(node)
         { }
 
-        public bool Is(RecTypes type)
+        internal bool Is(RecTypes type)
         {
             return Hinsi == RecTypeHinsi[(int)type];
         }

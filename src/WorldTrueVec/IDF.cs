@@ -12,9 +12,9 @@ namespace WorldTrueVec
     /// </summary>
     public class Model
     {
-        public Dictionary<string, double> Scores = new Dictionary<string, double>();
+        internal Dictionary<string, double> Scores = new Dictionary<string, double>();
 
-        public double Score(string word)
+        internal double Score(string word)
         {
             double score;
             return Scores.TryGetValue(word, out score) ? score : 0;
