@@ -254,7 +254,7 @@ namespace NobelNoTou_Limit_Wpf
             }
             List<KeyValuePair<string, double>> list = dic.ToList();
             list.Sort(new WorldTrueVec.BaseModel.PairComparer2());
-            string res = null;
+            string res = "";
 
             // Splits the top related word into morphemes around the surface of the theme's
             // highest-IDF word. The part before that surface and the part after it are handled

@@ -47,6 +47,7 @@ public class LiteratureModelTests : TestFolder
         Assert.Equal("猫が庭で遊んでいる。猫が庭にいる。", model.Repluy(tweet, 20, false));
         Assert.Equal("猫", model.GetMaxIdf(0, tweet).Key);
         Assert.Equal("猫猫が庭で遊んでいる。猫が庭にいる。", model.Repluy(tweet, 20, true));
+        Assert.Equal("", model.Repluy(Lines(""), 20, false));
     }
 
     [Fact]
