@@ -17,6 +17,7 @@ namespace NobelNoTou_Limit_Wpf
     public class BrainWalker
     {
         private MeCabParam param;
+        private MeCabTagger tagger;
 
         public BrainWalker()
         {
@@ -29,6 +30,7 @@ namespace NobelNoTou_Limit_Wpf
             // from the startup folder, while DicDir stays relative to the working directory.
             string[] ss = Directory.GetFiles(System.Windows.Forms.Application.StartupPath + @"\" + @"dic\user\", "*.dic");
             param.UserDic = ss;
+            tagger = MeCabTagger.Create(param);
         }
 
         /// <summary>
@@ -39,9 +41,9 @@ namespace NobelNoTou_Limit_Wpf
         public MeCabNode[] Wakatigaki(string text)
         {
             List<MeCabNode> words = new List<MeCabNode>();
-            // A new tagger is created on every call from the shared parameters, so each parse sees
-            // the user dictionaries as they were at construction.
-            MeCabNode node = MeCabTagger.Create(param).ParseToNode(text);
+            // The one tagger made at construction parses every call, so each parse sees the user
+            // dictionaries as they were then.
+            MeCabNode node = tagger.ParseToNode(text);
             while (node != null)
             {
                 // Nodes whose CharType is zero or below are dropped, so callers only ever get
@@ -214,17 +216,21 @@ namespace NobelNoTou_Limit_Wpf
                 }
 
                 // While a run is pending, the next noun that is followed by a case particle closes
-                // it. The candidate is built from that noun's record alone and has no KakuJo. For
-                // 「時間」「旅行」「が」 the run is 時間旅行, but the candidate is 旅行.
+                // it, and the run ending in that noun becomes the candidate, with no KakuJo. A word
+                // that is not a noun ends the run. For 「犬」「小屋」「が」 the candidate is 犬小屋.
                 if (maeGozenHindsi != null)
                 {
                     if (record.Hinsi.Contains("名詞") && nextRecord.HinsiSub1 == "格助詞")
                     {
                         ThemeAttributor theme = new ThemeAttributor(record);
+                        // A general noun was added to the run above; any other noun is added here.
+                        theme.Theme = record.HinsiSub1.Contains("一般") ? maeGozenHindsi : maeGozenHindsi + node.Surface;
                         ChushoKouhos.Add(theme);
                         returns.Add(theme);
                         maeGozenHindsi = null;
                     }
+                    else if (!record.Hinsi.Contains("名詞"))
+                        maeGozenHindsi = null;
                 }
             }
 
@@ -280,7 +286,8 @@ namespace NobelNoTou_Limit_Wpf
                     // There are 14 columns in the layout shown on SetUserRecord: surface, two
                     // empty IDs, cost 1, then 名詞,固有名詞 and the reading twice in katakana.
                     string[] returns = new string[] { koyou, "", "", "1", "名詞", "固有名詞", "*", "*", "*", "*", koyou, yomi, yomi, "" };
-                    writer.WriteRecords(returns);
+                    foreach (string field in returns)
+                        writer.WriteField(field);
                     writer.NextRecord();
                 }
             }
@@ -305,14 +312,8 @@ namespace NobelNoTou_Limit_Wpf
                     UserRecord record = new UserRecord(node);
 
                     // Matching uses Contains on HinsiSub1, so 助詞 also matches subtypes such as
-                    // 格助詞. A record is kept when any of the five names appears in it.
-                    if (
-                        record.HinsiSub1.Contains(RecTypes.助動詞.ToString()) ||
-                        record.HinsiSub1.Contains(RecTypes.助詞.ToString()) ||
-                        record.HinsiSub1.Contains(RecTypes.名詞.ToString()) ||
-                        record.HinsiSub1.Contains(RecTypes.固有名詞.ToString()) ||
-                        record.HinsiSub1.Contains(RecTypes.形容詞.ToString())
-                        )
+                    // 格助詞. A record is kept when the name of recordeType appears in it.
+                    if (record.HinsiSub1.Contains(recordeType.ToString()))
                         categories.Add(record);
                 }
 
@@ -462,15 +463,15 @@ namespace NobelNoTou_Limit_Wpf
         {
             public UserRecordMap()
             {
-                // Column 3 is not mapped, and Entries is not read from the file.
+                // Entries is not read from the file.
                 Map(m => m.Surface).Index(0);
                 Map(m => m.LeftSurfaceID).Index(1);
                 Map(m => m.RightSurfaceID).Index(2);
-                Map(m => m.Cost).Index(4);
-                Map(m => m.Hinsi).Index(5);
-                Map(m => m.HinsiSub1).Index(6);
-                Map(m => m.HinsiSub2).Index(7);
-                Map(m => m.HinsiSub3).Index(8);
+                Map(m => m.Cost).Index(3);
+                Map(m => m.Hinsi).Index(4);
+                Map(m => m.HinsiSub1).Index(5);
+                Map(m => m.HinsiSub2).Index(6);
+                Map(m => m.HinsiSub3).Index(7);
             }
         }
 

@@ -14,8 +14,6 @@ namespace NobelNoTou_Limit_Wpf
             IFELanguage language = null;
             try
             {
-                // Fails with a null reference when the ProgID is not registered or the cast gives
-                // null. Only COMException is caught.
                 language = Activator.CreateInstance(Type.GetTypeFromProgID("MSIME.Japan")) as IFELanguage;
                 language.Open();
                 // Start 1 with length -1 asks for the reading of the whole string.
@@ -23,7 +21,7 @@ namespace NobelNoTou_Limit_Wpf
                 language.Close();
                 return yomigana;
             }
-            catch (COMException ex)
+            catch (Exception ex)
             {
                 if (language != null)
                 {

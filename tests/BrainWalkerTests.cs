@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using NobelNoTou_Limit_Wpf;
 using Xunit;
 
@@ -30,7 +32,7 @@ public class BrainWalkerTests : TestFolder
     }
 
     [Fact]
-    public void ThemeWakeTakesProperAndAbstractNounsAndGetFilterRecordsTheParticles()
+    public void ThemeWakeTakesProperAndAbstractNounsAndGetFilterRecordsTheGivenType()
     {
         var walker = new BrainWalker();
         var lines = walker.WakatigakiLines("太郎が公園で犬を見た。");
@@ -40,8 +42,25 @@ public class BrainWalkerTests : TestFolder
 
         Assert.Equal(new[] { "太郎", "公園", "犬" }, themes.Select(t => t.Theme));
         Assert.Equal(new[] { "が", "で", "を" }, themes.Select(t => t.KakuJo));
-        Assert.Equal(new[] { "太郎", "が", "で", "を" },
-            walker.GetFilterRecords(lines, BrainWalker.RecTypes.名詞).Select(r => r.Surface));
+        Assert.Equal(new[] { "太郎" }, walker.GetFilterRecords(lines, BrainWalker.RecTypes.名詞).Select(r => r.Surface));
+        Assert.Equal(new[] { "が", "で", "を" }, walker.GetFilterRecords(lines, BrainWalker.RecTypes.助詞).Select(r => r.Surface));
+
+        var compound = new List<BrainWalker.ThemeAttributor>();
+        walker.ThemeWake(walker.WakatigakiLines("石畳の犬小屋が壊れた。"), ref compound);
+        Assert.Equal(new[] { "犬小屋" }, compound.Select(t => t.Theme));
+    }
+
+    [Fact]
+    public void UpdateZishoWritesOneRowForEachNewProperNounWithoutTheInputMethod()
+    {
+        string dic = Path.Combine(Root, "user.csv");
+        var update = typeof(BrainWalker).GetMethod("UpdateZisho", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        update.Invoke(new BrainWalker(), new object[] { dic, new List<string> { "太郎", "花子", "太郎" } });
+        update.Invoke(new BrainWalker(), new object[] { dic, new List<string> { "花子", "次郎" } });
+
+        Assert.Equal(new[] { "太郎", "花子", "次郎" }, File.ReadAllLines(dic).Select(l => l.Split(',')[0]));
+        Assert.All(File.ReadAllLines(dic), l => Assert.StartsWith(l.Split(',')[0] + ",,,1,名詞,固有名詞,", l));
     }
 
     [Fact]
