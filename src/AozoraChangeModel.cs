@@ -278,16 +278,15 @@ namespace NobelNoTou_Limit_Wpf
                         maxIndex++;
                     }
                 }
-                // Holds the records up to and including the max surface, or all records when it is
-                // absent.
+                // Holds the records before the max surface, or all records when it is absent.
                 List<WorldTrueVec.CabRecord> cab1st = new List<WorldTrueVec.CabRecord>();
                 foreach (WorldTrueVec.CabRecord cab in mojoilu)
                 {
-                    cab1st.Add(cab);
                     if (maxs == cab.Surface)
                     {
                         break;
                     }
+                    cab1st.Add(cab);
                 }
                 bool isLateAdd = false;
                 // Holds only the records after the max surface, so it is empty when the surface is
@@ -320,8 +319,7 @@ namespace NobelNoTou_Limit_Wpf
                         txt1 += cab.Surface;
                     }
                 }
-                // The max surface is appended again after cab1st, which already ends with it when
-                // it was found.
+                // The max surface goes between the two parts.
                 txt1 += maxs;
                 if (maxIndex == 0)
                 {
@@ -387,8 +385,7 @@ namespace NobelNoTou_Limit_Wpf
                         var reply = Reply2GramLines(0, line, 5, isRepluy);
                         var remember = Reply2GramLines(1, line, 5, isRepluy);
                         // Takes the first line of whichever model gives the smaller value. If
-                        // either model returns nothing, origin stays null and null is still added
-                        // to the list.
+                        // either model returns nothing, origin stays null and nothing is added.
                         if (reply.Count() > 0 && remember.Count() > 0)
                         {
                             if (reply.First().Value < remember.First().Value)
@@ -418,7 +415,7 @@ namespace NobelNoTou_Limit_Wpf
                             }
                         }
                     }
-                    if (!isExist)
+                    if (!isExist && origin != null)
                     {
                         returnList.Add(origin);
                         matcherList.Add(origin);
@@ -431,18 +428,18 @@ namespace NobelNoTou_Limit_Wpf
         //補完用の言葉
         public static string EndJosiPlus(string target,string endJosi= "。")
         {
-            string res = null;
+            string res = target;
             if (target != null && target.Length > 0)
             {
-                // These conditions are joined by OR, so for any non-empty target the test is true
-                // and endJosi is always appended.
+                // endJosi is appended only when the target does not already end with a mark or
+                // one of these particles.
                 if (
-                            !target.EndsWith("。") ||
-                           !target.EndsWith("、") ||
-                           !target.EndsWith("が") ||
-                           !target.EndsWith("は") ||
-                           !target.EndsWith("に") ||
-                           !target.EndsWith("な") ||
+                            !target.EndsWith("。") &&
+                           !target.EndsWith("、") &&
+                           !target.EndsWith("が") &&
+                           !target.EndsWith("は") &&
+                           !target.EndsWith("に") &&
+                           !target.EndsWith("な") &&
                            !target.EndsWith("の")
                            )
                 {

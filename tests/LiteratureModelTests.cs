@@ -39,15 +39,17 @@ public class LiteratureModelTests : TestFolder
     }
 
     [Fact]
-    public void RepluyAnswersFromTheInputAndWithKutenJokyoKeepsTheRarestWord()
+    public void RepluyAnswersFromTheInputAndWithKutenJokyoPutsTheRarestWordOnce()
     {
         var model = Learn("「猫が庭で遊んでいる。」と姉が言った。雨が降った。");
         var tweet = Lines("猫が庭で遊んだ。");
 
         Assert.Equal("猫が庭で遊んでいる。猫が庭にいる。", model.Repluy(tweet, 20, false));
         Assert.Equal("猫", model.GetMaxIdf(0, tweet).Key);
-        Assert.Equal("猫猫が庭で遊んでいる。猫が庭にいる。", model.Repluy(tweet, 20, true));
+        Assert.Equal("猫が庭で遊んでいる。猫が庭にいる。", model.Repluy(tweet, 20, true));
         Assert.Equal("", model.Repluy(Lines(""), 20, false));
+        Assert.Equal("猫が来た。", AozoraChangeModel.EndJosiPlus("猫が来た。"));
+        Assert.Equal("猫が来た。", AozoraChangeModel.EndJosiPlus("猫が来た"));
     }
 
     [Fact]
