@@ -97,7 +97,7 @@ namespace NobelNoTou_Limit_Wpf
         private WorldTrueVec.CabParagram.WakatiLine[] wakati(string fileName)
         {
             // Text files are read as Shift_JIS, so a file in any other encoding is read wrongly.
-            string lines = new System.IO.StreamReader(fileName, Encoding.GetEncoding("Shift_JIS")).ReadToEnd();
+            string lines = System.IO.File.ReadAllText(fileName, Encoding.GetEncoding("Shift_JIS"));
             return DistanceWorld.wakatiParagram.WakatigakiLines(lines);
         }
 

@@ -178,14 +178,14 @@ namespace NobelNoTou_Limit_Wpf
             arrayList.AddRange(list2);
             var list3 = new List<string>();
             // The index steps back after a removal so the element that moves into slot i is
-            // checked too. List.Remove drops the first equal item. That first copy is already in
-            // list3, so the order of the kept fragments is unchanged.
+            // checked too. The repeat at i is dropped and the first copy kept, so the order of the
+            // kept fragments is unchanged.
             for (int i = 0; i < arrayList.Count; i++)
             {
                 string item = arrayList[i];
                 if (list3.Contains(item))
                 {
-                    arrayList.Remove(item);
+                    arrayList.RemoveAt(i);
                     i--;
                 }
                 else
@@ -325,7 +325,7 @@ namespace NobelNoTou_Limit_Wpf
                     if (mfile.Contains(m.ToString()))
                     {
 
-                        var text = new System.IO.StreamReader(mfile, Encoding.GetEncoding("Shift_JIS")).ReadToEnd();
+                        var text = System.IO.File.ReadAllText(mfile, Encoding.GetEncoding("Shift_JIS"));
 
                         var wakatis = DistanceWorld.wakatiParagram.WakatigakiLines(text, WakatiLineModes.Normal);
                         ret.Add(new CharaData() { name = m.ToString(), Serif = wakatis });
@@ -706,13 +706,26 @@ namespace NobelNoTou_Limit_Wpf
                                 break;
                             }
                         }
+                        else
+                        {
+                            // A model from an earlier run keeps the tags read from its file.
+                            using (BinaryReader reader = new BinaryReader(File.OpenRead(OutputFile)))
+                            {
+                                DocModel docKaiwa = new DocModel();
+                                DocModel docHikei = new DocModel();
+                                new BeizianWorker().LoadBinary(reader);
+                                docKaiwa.LoadBinary(reader, true);
+                                docHikei.LoadBinary(reader, true);
+                                MyTags.Add(dirs.ToString() + "_" + outFile, new Tuple<string[], string[]>(docKaiwa.MeisiTags, docHikei.MeisiTags));
+                            }
+                        }
                     }
                 }
                 Console.WriteLine(counter + "/" + AozoraFiles.Count);
                 counter++;
             }
-            // Only models built in this run go into AllTags. Files skipped because their output
-            // already exists add no tags. The layout is a count, then for each entry: key,
+            // AllTags holds the models built in this run and those kept from earlier runs. The
+            // layout is a count, then for each entry: key,
             // dialogue tag count, the tags, background tag count, the tags. KakkoAfterText reads
             // it back in that order.
             using(BinaryWriter writer = new BinaryWriter(System.IO.File.OpenWrite(Path.Combine(System.Windows.Forms.Application.StartupPath, @"CachW5H1\AllTags"))))
