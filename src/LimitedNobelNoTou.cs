@@ -384,7 +384,7 @@ namespace NobelNoTou_Limit_Wpf
                     int width;
                     int start;
 
-                    string ugoka;
+                    string inputText;
 
                     // Long input is cut to a random window one seventh of its length. For 1400
                     // characters the width is 200 and the start is between 0 and 199, so start +
@@ -393,13 +393,13 @@ namespace NobelNoTou_Limit_Wpf
                     {
                         width = textBox1.Text.Length / 7;
                         start = rand.Next(0, width);
-                        ugoka = textBox1.Text.Substring(start, width);
+                        inputText = textBox1.Text.Substring(start, width);
                     }
                     else
                     {
-                        ugoka = textBox1.Text;
+                        inputText = textBox1.Text;
                     }
-                    var aozoraWakati = DistanceWorld.wakatiParagram.WakatigakiLines(ugoka, WakatiLineModes.Normal);
+                    var aozoraWakati = DistanceWorld.wakatiParagram.WakatigakiLines(inputText, WakatiLineModes.Normal);
                     
                     aozoraChangeModel.LoadAozoraModel();
 
@@ -480,11 +480,9 @@ namespace NobelNoTou_Limit_Wpf
                             {
                                 stackString = selectline;
                                 exusiro = IDF.ExistUshiroKakko(stackString) || IDF.ExistKakko(stackString);
-                               
-                                    lines.Add(pairs[0].Key);
-                                    texts.Add(selectline);
 
-                                
+                                lines.Add(pairs[0].Key);
+                                texts.Add(selectline);
 
                                 mode = 1;
                             }
@@ -498,45 +496,38 @@ namespace NobelNoTou_Limit_Wpf
                         string getLine = m.Text;
                         exusiro = IDF.ExistUshiroKakko(getLine) || IDF.ExistKakko(getLine);
 
-                        var reply3 = aozoraChangeModel.Reply2GramLines(mode, m, 1, exusiro);
+                        var lineReply = aozoraChangeModel.Reply2GramLines(mode, m, 1, exusiro);
                         // If the current mode gives no reply, the lookup is tried again with mode
                         // 2 before falling back to the input line's own text.
-                        if (reply3.Count() == 0)
+                        if (lineReply.Count() == 0)
                         {
-                            reply3 = aozoraChangeModel.Reply2GramLines(2, m, 1, exusiro);
+                            lineReply = aozoraChangeModel.Reply2GramLines(2, m, 1, exusiro);
                         }
 
 
-                        if (reply3.Count() > 0)
+                        if (lineReply.Count() > 0)
                         {
-                            var pickWord = reply3.First().Key;
+                            var pickWord = lineReply.First().Key;
 
-                            var text6 = pickWord.Text;
+                            var pickText = pickWord.Text;
                             mode = 3;
-                            if (!texts.Contains(text6))
+                            if (!texts.Contains(pickText))
                             {
-                                exusiro = IDF.ExistUshiroKakko(text6) || IDF.ExistKakko(text6);
+                                exusiro = IDF.ExistUshiroKakko(pickText) || IDF.ExistKakko(pickText);
 
+                                lines.Add(pickWord);
+                                texts.Add(pickText);
 
-                                var add = text6;
-
-                                
-                                    lines.Add(pickWord);
-                                    texts.Add(text6);
-
-                                
-                                stackString += add;
+                                stackString += pickText;
                             }
                             else
                             {
-                                var text2 = m.Text;
-                                stackString += text2;
+                                stackString += m.Text;
                             }
                         }
                         else
                         {
-                            var text2 = m.Text;
-                            stackString += text2;
+                            stackString += m.Text;
                         }
                         // Each usable input line appends one chunk: the chosen corpus line, if it
                         // was new, followed by either a reply line or the input line.
@@ -586,8 +577,8 @@ namespace NobelNoTou_Limit_Wpf
         public static System.Threading.Thread keyThreader;
 
         /// <summary>
-        /// Polls DxLib's full key state until ProcessMessage returns a positive value. Key codes 29
-        /// and 47 must both be down for the paste flags to be set. The two flags are set under the
+        /// Polls DxLib's full key state until ProcessMessage returns a positive value. LCONTROL and V
+        /// must both be down for the paste flags to be set. The two flags are set under the
         /// same condition.
         /// </summary>
         public static void keyThread()
@@ -597,16 +588,16 @@ namespace NobelNoTou_Limit_Wpf
                 // キー入力
                 byte[] dat = new byte[256];
                 DxLibDLL.DX.GetHitKeyStateAll(dat);
-                if ((dat[47] > 0))
+                if (dat[DX.KEY_INPUT_V] > 0)
                 {
-                    if (dat[29] > 0 & dat[47] > 0)
+                    if (dat[DX.KEY_INPUT_LCONTROL] > 0 & dat[DX.KEY_INPUT_V] > 0)
                     {
                         isDown = true;
                     }
                 }
-                if ((dat[47] > 0))
+                if (dat[DX.KEY_INPUT_V] > 0)
                 {
-                    if (dat[29] > 0 & dat[47] > 0)
+                    if (dat[DX.KEY_INPUT_LCONTROL] > 0 & dat[DX.KEY_INPUT_V] > 0)
                     {
                         isDown2 = true;
                     }
@@ -617,7 +608,6 @@ namespace NobelNoTou_Limit_Wpf
         {
             var Cache2GramPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "CachIdf");
             System.IO.Directory.CreateDirectory(Cache2GramPath);
-            AozoraCharaIDF test = new AozoraCharaIDF();
 
             foreach (var Charadir in AozoraCharaComboBox.Items)
             {
@@ -643,9 +633,9 @@ namespace NobelNoTou_Limit_Wpf
                         // per run.
                         if (!File.Exists(OutputFile))
                         {
-                            AozoraCharaIDF aozoraira = new AozoraCharaIDF(mfile, true);
+                            AozoraCharaIDF aozoraChara = new AozoraCharaIDF(mfile, true);
 
-                            aozoraira.Save(OutputFile, true);
+                            aozoraChara.Save(OutputFile, true);
                             break;
                         }
                     }
@@ -758,21 +748,21 @@ namespace NobelNoTou_Limit_Wpf
             DocModel docHikei = null;
 
 
-            var sho = new Gensim();
+            var gensim = new Gensim();
             var Kaiwas = worker.ToKaiwaList();
 
             if (Kaiwas.Count > 0)
             {
-                docKaiwa = sho.TrainFastTfIdf(Kaiwas, true, iterate: 10);
+                docKaiwa = gensim.TrainFastTfIdf(Kaiwas, true, iterate: 10);
             }
 
-            var himeis = worker.ToChildrenList();
+            var hikeis = worker.ToChildrenList();
 
 
 
-            if (himeis.Count > 0)
+            if (hikeis.Count > 0)
             {
-                docHikei = sho.TrainFastTfIdf(himeis, true, iterate: 10);
+                docHikei = gensim.TrainFastTfIdf(hikeis, true, iterate: 10);
             }
 
 
@@ -839,20 +829,20 @@ namespace NobelNoTou_Limit_Wpf
                     for (int i = 0; i < dicCount; i++)
                     {
                         string key = reader.ReadString();
-                        var mytags = new List<string>();
-                        int MyTagCount= reader.ReadInt32();
-                        for (int m = 0; m < MyTagCount; m++)
+                        var kaiwaTags = new List<string>();
+                        int kaiwaCount= reader.ReadInt32();
+                        for (int m = 0; m < kaiwaCount; m++)
                         {
-                            mytags.Add(reader.ReadString());
+                            kaiwaTags.Add(reader.ReadString());
                         }
 
-                        var KakkoTags = new List<string>();
-                        int kakkoCount = reader.ReadInt32();
-                        for (int m = 0; m < kakkoCount; m++)
+                        var hikeiTags = new List<string>();
+                        int hikeiCount = reader.ReadInt32();
+                        for (int m = 0; m < hikeiCount; m++)
                         {
-                            KakkoTags.Add(reader.ReadString());
+                            hikeiTags.Add(reader.ReadString());
                         }
-                        var tuple = new Tuple<string[],string[]>(mytags.ToArray(),KakkoTags.ToArray());
+                        var tuple = new Tuple<string[],string[]>(kaiwaTags.ToArray(),hikeiTags.ToArray());
                         dic.Add(key, tuple);
                     }
                 }
@@ -871,11 +861,11 @@ namespace NobelNoTou_Limit_Wpf
                 foreach (var line in kakkosWakati)
                 {
 
-                    foreach (var them in line.GetThemes(CabRecord.RecTypes.Meisi))
+                    foreach (var theme in line.GetThemes(CabRecord.RecTypes.Meisi))
                     {
-                        if (them.Length >= 2)
+                        if (theme.Length >= 2)
                         {
-                            if (pair.Value.Item1.Contains(them))
+                            if (pair.Value.Item1.Contains(theme))
                             {
                                 if (!targetModels.Contains(pair.Key))
                                 {
@@ -960,12 +950,10 @@ namespace NobelNoTou_Limit_Wpf
                     // increment, so there is no limit.
                     int counter = rand.Next(0, 10);
 
-                   
-                        if (nears.Count() > 0)
-                        {
+                    if (nears.Count() > 0)
+                    {
                         var kyori = nears.ToArray();
                         int counter2 = 0;
-                        string stackLine = null;
                         StringBuilder builder = new StringBuilder();
 
                         for (int i = 0; i < kyori.Count(); i++)
@@ -981,9 +969,8 @@ namespace NobelNoTou_Limit_Wpf
                             {
                                 if (!adds.Contains(text))
                                 {
-                                    stackLine = text;
-                                    builder.Append(stackLine);
-                                    adds.Add(stackLine);
+                                    builder.Append(text);
+                                    adds.Add(text);
                                     counter2++;
                                     if (counter == counter2)
                                         break;
@@ -995,7 +982,6 @@ namespace NobelNoTou_Limit_Wpf
                         // if nothing repeated.
                         lineList.Add(builder.ToString());
                     }
-                    
                 }
             }
 
@@ -1020,9 +1006,7 @@ namespace NobelNoTou_Limit_Wpf
                 // KakkoAfterText runs only when at least one cluster exists.
                 foreach (var pa in KakkoClasta)
                 {
-                    var jin = CabParagram.LinesToLine(pa.ParentKakko);
-
-                    Kakkos.Add(jin);
+                    Kakkos.Add(CabParagram.LinesToLine(pa.ParentKakko));
                 }
                 if (Kakkos.Count > 0)
                 {

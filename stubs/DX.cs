@@ -7,6 +7,9 @@ namespace DxLibDLL
 {
     public static class DX
     {
+        public const int KEY_INPUT_LCONTROL = 0x1D;
+        public const int KEY_INPUT_V = 0x2F;
+
         public static int DxLib_Init()
         {
             return 0;
