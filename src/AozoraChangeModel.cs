@@ -62,19 +62,15 @@ namespace NobelNoTou_Limit_Wpf
             if (System.IO.Directory.Exists(cachCachW5H1))
             {
                 string[] files = System.IO.Directory.GetFiles(cachCachW5H1, "*.*", System.IO.SearchOption.AllDirectories);
-                List<string> istbLines = new List<string>();
+                List<string> cachFiles = new List<string>();
                 foreach (string filePath in files)
                 {
                     if (!filePath.EndsWith("AllTags"))
                     {
-                        istbLines.Add(filePath);
-                    }
-                    else
-                    {
-
+                        cachFiles.Add(filePath);
                     }
                 }
-                cachAozoraCachW5H1 = istbLines.ToArray();
+                cachAozoraCachW5H1 = cachFiles.ToArray();
             }
         }
 
@@ -112,21 +108,21 @@ namespace NobelNoTou_Limit_Wpf
         public string GetRndCachW5H1(string[] targetFiles)
         {
             List<string> returnFiles = new List<string>();
-            foreach (string cloud in cachAozoraCachW5H1)
+            foreach (string cachFile in cachAozoraCachW5H1)
             {
                 foreach (string target in targetFiles)
                 {
                     int index = target.IndexOf("_") + 1;
                     string targetStr = target.Remove(0, index);
-                    if (cloud.EndsWith(targetStr))
+                    if (cachFile.EndsWith(targetStr))
                     {
                         // Each cache path is added at most once, and the inner loop stops at the
                         // first matching target.
-                        if (returnFiles.Contains(cloud))
+                        if (returnFiles.Contains(cachFile))
                         {
                             break;
                         }
-                        returnFiles.Add(cloud);
+                        returnFiles.Add(cachFile);
                         break;
                     }
                 }
@@ -261,15 +257,15 @@ namespace NobelNoTou_Limit_Wpf
             // separately.
             if (isMarukonifTouri)
             {
-                WorldTrueVec.CabDictionary mojoilu = new WorldTrueVec.CabDictionary(new WorldTrueVec.CabRecord[0]);
-                if (list.Count() > 0) { mojoilu = WorldTrueVec.DistanceWorld.wakatiParagram.Wakatigaki(list[0].Key); }
+                WorldTrueVec.CabDictionary topRecords = new WorldTrueVec.CabDictionary(new WorldTrueVec.CabRecord[0]);
+                if (list.Count() > 0) { topRecords = WorldTrueVec.DistanceWorld.wakatiParagram.Wakatigaki(list[0].Key); }
                 WorldTrueVec.Model.WordDistance maxOne = GetMaxIdf(0, ThemeWakati);
                 string maxs = maxOne.Key;
                 int maxIndex = 0;
                 //単語が複数存在する場合
-                if (mojoilu.Count > 0)
+                if (topRecords.Count > 0)
                 {
-                    foreach (WorldTrueVec.CabRecord cab in mojoilu)
+                    foreach (WorldTrueVec.CabRecord cab in topRecords)
                     {
                         if(maxs==cab.Surface)
                         {
@@ -280,7 +276,7 @@ namespace NobelNoTou_Limit_Wpf
                 }
                 // Holds the records before the max surface, or all records when it is absent.
                 List<WorldTrueVec.CabRecord> cab1st = new List<WorldTrueVec.CabRecord>();
-                foreach (WorldTrueVec.CabRecord cab in mojoilu)
+                foreach (WorldTrueVec.CabRecord cab in topRecords)
                 {
                     if (maxs == cab.Surface)
                     {
@@ -292,7 +288,7 @@ namespace NobelNoTou_Limit_Wpf
                 // Holds only the records after the max surface, so it is empty when the surface is
                 // absent.
                 List<WorldTrueVec.CabRecord> cab2nd = new List<WorldTrueVec.CabRecord>();
-                foreach (WorldTrueVec.CabRecord cab in mojoilu)
+                foreach (WorldTrueVec.CabRecord cab in topRecords)
                 {
                     if (isLateAdd)
                     {
@@ -343,16 +339,16 @@ namespace NobelNoTou_Limit_Wpf
             }
             // Each theme word is then replaced by its nearest word in the input child model, or
             // kept as its own text when that model has none.
-            foreach (WorldTrueVec.CabParagram.WakatiLine ThemeWakatti in ThemeWakati)
+            foreach (WorldTrueVec.CabParagram.WakatiLine themeLine in ThemeWakati)
             {
-                var slidings = Nearest2GramSum(1, ThemeWakatti, 1, true);
+                var slidings = Nearest2GramSum(1, themeLine, 1, true);
                 if (slidings.Count() > 0)
                 {
                     res += slidings.First().Key;
                 }
                 else
                 {
-                    res += ThemeWakatti.Text;
+                    res += themeLine.Text;
                 }
             }
 
@@ -383,19 +379,19 @@ namespace NobelNoTou_Limit_Wpf
                     else
                     {
                         var reply = Reply2GramLines(0, line, 5, isRepluy);
-                        var remember = Reply2GramLines(1, line, 5, isRepluy);
+                        var childReply = Reply2GramLines(1, line, 5, isRepluy);
                         // Takes the first line of whichever model gives the smaller value. If
                         // either model returns nothing, origin stays null and nothing is added.
-                        if (reply.Count() > 0 && remember.Count() > 0)
+                        if (reply.Count() > 0 && childReply.Count() > 0)
                         {
-                            if (reply.First().Value < remember.First().Value)
+                            if (reply.First().Value < childReply.First().Value)
                             {
                                 var replyText = reply.First().Key.Text.Replace("「", "").Replace("」", "");
                                 origin = "「" + replyText + "」";
                             }
                             else
                             {
-                                var replyText = remember.First().Key.Text.Replace("「", "").Replace("」", "");
+                                var replyText = childReply.First().Key.Text.Replace("「", "").Replace("」", "");
                                 origin = "「" + replyText + "」";
                             }
                         }
