@@ -28,8 +28,8 @@ namespace NobelNoTou_Limit_Wpf
             // Every .dic file under the user folder is fixed into the parameters here, so a
             // dictionary appended later is only picked up by a new BrainWalker. This path is built
             // from the startup folder, while DicDir stays relative to the working directory.
-            string[] ss = Directory.GetFiles(System.Windows.Forms.Application.StartupPath + @"\" + @"dic\user\", "*.dic");
-            param.UserDic = ss;
+            string[] userDics = Directory.GetFiles(System.Windows.Forms.Application.StartupPath + @"\" + @"dic\user\", "*.dic");
+            param.UserDic = userDics;
             tagger = MeCabTagger.Create(param);
         }
 
@@ -70,7 +70,7 @@ namespace NobelNoTou_Limit_Wpf
         public WakatiLine[] WakatigakiLines(MeCabNode[] nodes)
         {
             List<WakatiLine> wakatigakis = new List<WakatiLine>();
-            List<MeCabNode> causs = new List<MeCabNode>();
+            List<MeCabNode> clause = new List<MeCabNode>();
 
             foreach (MeCabNode node in nodes)
             {
@@ -80,20 +80,20 @@ namespace NobelNoTou_Limit_Wpf
                 // array.
                 if (record.HinsiSub1 == "句点" || record.HinsiSub1 == "読点")
                 {
-                    causs.Add(node);
+                    clause.Add(node);
 
                     string text = null;
-                    foreach (MeCabNode cc in causs)
+                    foreach (MeCabNode cc in clause)
                         text += cc.Surface;
                     wakatigakis.Add(new WakatiLine
                     {
-                        CabText = causs.ToArray(),
+                        CabText = clause.ToArray(),
                         Text = text
                     });
-                    causs.Clear();
+                    clause.Clear();
                 }
                 else if (record.HinsiSub1 != "空白")
-                    causs.Add(node);
+                    clause.Add(node);
             }
 
             return wakatigakis.ToArray();
@@ -108,26 +108,26 @@ namespace NobelNoTou_Limit_Wpf
         {
             WakatiLine[] result = WakatigakiLines(text);
 
-            string markonif = null;
-            // isFirst is never reset, so every node after the very first one in the whole output
+            string wakaText = null;
+            // isAfterFirst is never reset, so every node after the very first one in the whole output
             // gets a leading space, even at the start of a new line. Empty input returns null, not
             // an empty string.
-            bool isFirst = false; //"マルコフ連鎖"みたいな感じで名詞が連続する場合を考慮してスペース分けすると検索しやすくなる
+            bool isAfterFirst = false; //"マルコフ連鎖"みたいな感じで名詞が連続する場合を考慮してスペース分けすると検索しやすくなる
 
             foreach (WakatiLine wakatiLine in result)
             {
                 foreach (MeCabNode node in wakatiLine.CabText)
                 {
-                    if (isFirst)
-                        markonif += " " + node.Surface;
+                    if (isAfterFirst)
+                        wakaText += " " + node.Surface;
                     else
-                        markonif += node.Surface;
-                    isFirst = true;
+                        wakaText += node.Surface;
+                    isAfterFirst = true;
                 }
-                markonif += Environment.NewLine;
+                wakaText += Environment.NewLine;
             }
 
-            return markonif;
+            return wakaText;
         }
 
         /// <summary>
@@ -173,12 +173,12 @@ namespace NobelNoTou_Limit_Wpf
         {
             List<ThemeAttributor> returns = new List<ThemeAttributor>();
 
-            string maeGozenHindsi = null;
+            string renzokuMeisi = null;
 
             foreach (MeCabNode node in wakatigaki)
             {
                 UserRecord record = NodeToUserRecord(node);
-                // node.Next is read before the null check at 181, so the last node is also
+                // node.Next is read before the null check, so the last node is also
                 // converted through UserRecord.
                 UserRecord nextRecord = NodeToUserRecord(node.Next);
 
@@ -195,19 +195,19 @@ namespace NobelNoTou_Limit_Wpf
                     {
                         // A general noun directly before a case particle, with no pending run,
                         // becomes an abstract candidate. Otherwise its surface is added to
-                        // maeGozenHindsi. For example 「時間」「が」 makes 時間 an abstract candidate and
-                        // also, at 193, a general noun.
-                        if (nextRecord.HinsiSub1 == "格助詞" && maeGozenHindsi == null)
+                        // renzokuMeisi. For example 「時間」「が」 makes 時間 an abstract candidate and
+                        // also a general noun.
+                        if (nextRecord.HinsiSub1 == "格助詞" && renzokuMeisi == null)
                         {
                             ThemeAttributor theme = new ThemeAttributor(record, nextRecord.Surface);
                             ChushoKouhos.Add(theme);
                             returns.Add(theme);
                         }
                         else
-                            maeGozenHindsi += node.Surface;
+                            renzokuMeisi += node.Surface;
                     }
 
-                    if (maeGozenHindsi == null)
+                    if (renzokuMeisi == null)
                     {
                         ThemeAttributor theme = new ThemeAttributor(record);
                         ipannMeisies.Add(theme);
@@ -218,19 +218,19 @@ namespace NobelNoTou_Limit_Wpf
                 // While a run is pending, the next noun that is followed by a case particle closes
                 // it, and the run ending in that noun becomes the candidate, with no KakuJo. A word
                 // that is not a noun ends the run. For 「犬」「小屋」「が」 the candidate is 犬小屋.
-                if (maeGozenHindsi != null)
+                if (renzokuMeisi != null)
                 {
                     if (record.Hinsi.Contains("名詞") && nextRecord.HinsiSub1 == "格助詞")
                     {
                         ThemeAttributor theme = new ThemeAttributor(record);
                         // A general noun was added to the run above; any other noun is added here.
-                        theme.Theme = record.HinsiSub1.Contains("一般") ? maeGozenHindsi : maeGozenHindsi + node.Surface;
+                        theme.Theme = record.HinsiSub1.Contains("一般") ? renzokuMeisi : renzokuMeisi + node.Surface;
                         ChushoKouhos.Add(theme);
                         returns.Add(theme);
-                        maeGozenHindsi = null;
+                        renzokuMeisi = null;
                     }
                     else if (!record.Hinsi.Contains("名詞"))
-                        maeGozenHindsi = null;
+                        renzokuMeisi = null;
                 }
             }
 
@@ -252,8 +252,8 @@ namespace NobelNoTou_Limit_Wpf
             // userZishoSavePath names.
             Directory.CreateDirectory(System.Windows.Forms.Application.StartupPath + @"/dic/user/");
 
-            List<string> logging = new List<string>();
-            // Surfaces already in the file go into logging so they are not appended a second time.
+            List<string> savedMeisies = new List<string>();
+            // Surfaces already in the file go into savedMeisies so they are not appended a second time.
             if (File.Exists(userZishoSavePath))
             {
                 //古い物を今回の処理に回す必要は無いので判別に回す
@@ -264,7 +264,7 @@ namespace NobelNoTou_Limit_Wpf
                     foreach (var record in reader.GetRecords<UserRecord>())
                     {
                         if(koyouMeisies.Contains(record.Surface))
-                            logging.Add(record.Surface);
+                            savedMeisies.Add(record.Surface);
                     }
                 }
             }
@@ -275,9 +275,9 @@ namespace NobelNoTou_Limit_Wpf
             {
                 foreach (string koyou in koyouMeisies)
                 {
-                    // writeLists skips duplicates within this batch, and logging skips words
+                    // writeLists skips duplicates within this batch, and savedMeisies skips words
                     // already in the file.
-                    if (writeLists.Contains(koyou) || logging.Contains(koyou))
+                    if (writeLists.Contains(koyou) || savedMeisies.Contains(koyou))
                         continue;
 
                     writeLists.Add(koyou);
@@ -285,8 +285,8 @@ namespace NobelNoTou_Limit_Wpf
                     string yomi = IME.Katakana(IME.Yomigana(koyou));
                     // There are 14 columns in the layout shown on SetUserRecord: surface, two
                     // empty IDs, cost 1, then 名詞,固有名詞 and the reading twice in katakana.
-                    string[] returns = new string[] { koyou, "", "", "1", "名詞", "固有名詞", "*", "*", "*", "*", koyou, yomi, yomi, "" };
-                    foreach (string field in returns)
+                    string[] fields = new string[] { koyou, "", "", "1", "名詞", "固有名詞", "*", "*", "*", "*", koyou, yomi, yomi, "" };
+                    foreach (string field in fields)
                         writer.WriteField(field);
                     writer.NextRecord();
                 }
