@@ -154,7 +154,6 @@ namespace NobelNoTou_Limit_Wpf
         string Kousei(string target)
         {
 
-            var arrayList = new List<string>();
             string[] array = target.Split("。".ToArray());
             for (int i = 0; i < array.Length; i++)
             {
@@ -163,37 +162,36 @@ namespace NobelNoTou_Limit_Wpf
                     array[i] += "。";
                 }
             }
-            var list2 = new List<string>();
+            var fragments = new List<string>();
             foreach (string text in array)
             {
-                list2.AddRange(text.Split("、".ToArray()));
+                fragments.AddRange(text.Split("、".ToArray()));
             }
-            for (int j = 0; j < list2.Count; j++)
+            for (int j = 0; j < fragments.Count; j++)
             {
-                if (!list2[j].EndsWith("。") && list2[j] != "")
+                if (!fragments[j].EndsWith("。") && fragments[j] != "")
                 {
-                    list2[j] += "、";
+                    fragments[j] += "、";
                 }
             }
-            arrayList.AddRange(list2);
-            var list3 = new List<string>();
+            var keptFragments = new List<string>();
             // The index steps back after a removal so the element that moves into slot i is
             // checked too. The repeat at i is dropped and the first copy kept, so the order of the
             // kept fragments is unchanged.
-            for (int i = 0; i < arrayList.Count; i++)
+            for (int i = 0; i < fragments.Count; i++)
             {
-                string item = arrayList[i];
-                if (list3.Contains(item))
+                string item = fragments[i];
+                if (keptFragments.Contains(item))
                 {
-                    arrayList.RemoveAt(i);
+                    fragments.RemoveAt(i);
                     i--;
                 }
                 else
                 {
-                    list3.Add(item);
+                    keptFragments.Add(item);
                 }
             }
-            return string.Join("", arrayList);
+            return string.Join("", fragments);
         }
         private void ThemeComboBox_DropDown(object sender, EventArgs e)
         {
@@ -659,14 +657,14 @@ namespace NobelNoTou_Limit_Wpf
 
         private void W5H1TrainButton_Click(object sender, RoutedEventArgs e)
         {
-            var Cache2GramPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "CachW5H1");
-            System.IO.Directory.CreateDirectory(Cache2GramPath);
+            var CacheW5H1Path = Path.Combine(System.Windows.Forms.Application.StartupPath, "CachW5H1");
+            System.IO.Directory.CreateDirectory(CacheW5H1Path);
 
             foreach (var Charadir in AozoraCharaComboBox.Items)
             {
                 if (Charadir.ToString().Length > 0)
                 {
-                    System.IO.Directory.CreateDirectory(Path.Combine(Cache2GramPath, Charadir.ToString()));
+                    System.IO.Directory.CreateDirectory(Path.Combine(CacheW5H1Path, Charadir.ToString()));
                 }
             }
             Dictionary<string, Tuple<string[], string[]>> MyTags = new Dictionary<string, Tuple<string[], string[]>>();
@@ -679,7 +677,7 @@ namespace NobelNoTou_Limit_Wpf
                 {
                     if (dirs.ToString().Length > 0 & mfile.Contains(dirs.ToString()))
                     {
-                        var OutputFile = Path.Combine(Path.Combine(Cache2GramPath, dirs.ToString()), outFile);
+                        var OutputFile = Path.Combine(Path.Combine(CacheW5H1Path, dirs.ToString()), outFile);
 
                         if (!File.Exists(OutputFile))
                         {
